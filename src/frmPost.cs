@@ -330,6 +330,7 @@ namespace moBlog
                     foreach (Category cat in frmHome.selectedBlog.Categories)
                     {
                         itemToAdd = new ListViewItem(cat.description);
+                        lvCategories.Items.Add(itemToAdd);
                         // A category is checked when its description occurs anywhere in the stored
                         // category string, so a description that is a substring of another also
                         // matches.
@@ -340,7 +341,6 @@ namespace moBlog
                             // categories.
                             itemToAdd.Checked = true; 
                         }
-                        lvCategories.Items.Add(itemToAdd);
                     }
                     // The list and its label show only when the blog has categories; with null
                     // categories both are hidden and the post keeps an empty category string.
@@ -419,11 +419,9 @@ namespace moBlog
                 // The return value is ignored, so a failure here still goes on to add and save the
                 // post.
                 CreatePost(ref selectedPost, false);
-                frmHome.selectedBlog.AddPost(selectedPost);
+                if (!frmHome.selectedBlog.Posts.Contains(selectedPost))
+                    frmHome.selectedBlog.AddPost(selectedPost);
                 frmHome.moblogger.Save();
-                // Reloading replaces the shared moblogger with a new instance read back from the
-                // file, so objects held from before the save are no longer part of it.
-                frmHome.moblogger = moBlog.Load(); 
             }
             catch (Exception)
             {
@@ -465,9 +463,9 @@ namespace moBlog
             {
                 Cursor.Current = Cursors.WaitCursor;
                 CreatePost(ref selectedPost, true);
-                frmHome.selectedBlog.AddPost(selectedPost);
+                if (!frmHome.selectedBlog.Posts.Contains(selectedPost))
+                    frmHome.selectedBlog.AddPost(selectedPost);
                 frmHome.moblogger.Save();
-                frmHome.moblogger = moBlog.Load(); 
             }
             catch (Exception)
             {

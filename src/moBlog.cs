@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using moBlog.bloggerservice;
 using moBlog.MetaWeblog2;
 
 namespace moBlog
@@ -35,7 +34,7 @@ namespace moBlog
                  //get the fully qualified name of the executable
                  String appName = appAssembly.GetModules()[0].FullyQualifiedName;
                  //get the path to the executable directory
-                 return appName.Substring(0, appName.LastIndexOf(@"\") + 1);
+                 return appName.Substring(0, appName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
              }
          }
 

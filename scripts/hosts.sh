@@ -10,7 +10,7 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q $packages
 fi
 service mariadb start >/dev/null || (mysqld_safe >/dev/null 2>&1 &)
-until mysqladmin ping --silent 2>/dev/null; do sleep 1; done
+until mysqladmin ping --silent >/dev/null 2>&1; do sleep 1; done
 mysql -e "CREATE DATABASE IF NOT EXISTS wordpress; CREATE USER IF NOT EXISTS wordpress@localhost IDENTIFIED BY 'wordpress'; GRANT ALL ON wordpress.* TO wordpress@localhost;"
 cat > /etc/wordpress/config-127.0.0.1.php <<'PHP'
 <?php
@@ -31,3 +31,14 @@ for category in News Tech; do
 <param><value>1</value></param><param><value>$WP_USER</value></param><param><value>$WP_PASSWORD</value></param>
 <param><value><struct><member><name>name</name><value>$category</value></member></struct></value></param></params></methodCall>"
 done
+# The stand-in for Google sign-in, Blogger, Picasa and LiveSpaces, reached as an HTTP proxy; its
+# certificate is trusted by Mono, and the program reaches it through http_proxy.
+export STANDIN_PORT=${STANDIN_PORT:-8118} STANDIN_USER=${STANDIN_USER:-writer@example.com} STANDIN_PASSWORD=${STANDIN_PASSWORD:-standin-pass}
+if ! (exec 3<>/dev/tcp/127.0.0.1/$STANDIN_PORT) 2>/dev/null; then
+  dotnet build -v q stubs/GoogleStandIn -o /tmp/standin >/dev/null
+  rm -f /tmp/standin.pem
+  (dotnet /tmp/standin/GoogleStandIn.dll $STANDIN_PORT "$wp/xmlrpc.php" /tmp/standin.pem 2 "$STANDIN_USER:$STANDIN_PASSWORD:Tales,Notes,Diary" >/tmp/standin.log 2>&1 &)
+  until [ -s /tmp/standin.pem ]; do sleep 1; done
+  cert-sync --user /tmp/standin.pem >/dev/null
+fi
+export http_proxy=http://127.0.0.1:$STANDIN_PORT

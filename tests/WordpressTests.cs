@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using CookComputing.XmlRpc;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace moBlog.Tests
 {
     /// <summary>

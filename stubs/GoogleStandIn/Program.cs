@@ -185,8 +185,8 @@ static class StandIn
         else if (method == "PUT")
         {
             XElement replacement = AsHtml(XElement.Load(new MemoryStream(body)));
-            replacement.Elements().Where(e => e.Name == atom + "id" || e.Name == atom + "link" || e.Name == atom + "published").Remove();
-            replacement.AddFirst(entry.Elements().Where(e => e.Name == atom + "id" || e.Name == atom + "link" || e.Name == atom + "published"));
+            replacement.Elements().Where(ServerSet).Remove();
+            replacement.AddFirst(entry.Elements().Where(ServerSet));
             list.Entries[list.Entries.IndexOf(entry)] = entry = replacement;
         }
         return Atom(200, entry);
@@ -222,7 +222,7 @@ static class StandIn
     static XElement Add(Feed list, XElement entry, string childFeed, string childRel)
     {
         string id = (++nextId).ToString(), url = list.Url + "/" + id;
-        entry.Elements().Where(e => e.Name == atom + "id" || e.Name == atom + "link" || e.Name == atom + "published").Remove();
+        entry.Elements().Where(ServerSet).Remove();
         entry.AddFirst(new XElement(atom + "id", id), Link("self", url), Link("edit", url),
             new XElement(atom + "published", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ")));
         if (childFeed != null)
@@ -243,6 +243,12 @@ static class StandIn
             content.SetAttributeValue("type", "html");
         }
         return entry;
+    }
+
+    /// <summary>The parts of an entry that the server sets: id, links and published date.</summary>
+    static bool ServerSet(XElement element)
+    {
+        return element.Name == atom + "id" || element.Name == atom + "link" || element.Name == atom + "published";
     }
 
     static Feed FeedFor(Account owner, string url)

@@ -26,7 +26,7 @@ if ! curl -s -o /dev/null "$wp/xmlrpc.php"; then
 fi
 curl -s -o /dev/null "$wp/wp-admin/install.php?step=2" --data-urlencode weblog_title=moBlog --data-urlencode user_name=$WP_USER \
   --data-urlencode admin_password=$WP_PASSWORD --data-urlencode admin_password2=$WP_PASSWORD -d pw_weak=1 -d admin_email=admin@example.com
-for category in News Tech; do
+for category in News Tech "Tech News"; do
   curl -s -o /dev/null "$wp/xmlrpc.php" -H 'Content-Type: text/xml' -d "<methodCall><methodName>wp.newCategory</methodName><params>
 <param><value>1</value></param><param><value>$WP_USER</value></param><param><value>$WP_PASSWORD</value></param>
 <param><value><struct><member><name>name</name><value>$category</value></member></struct></value></param></params></methodCall>"

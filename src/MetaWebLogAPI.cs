@@ -78,10 +78,10 @@ namespace moBlog.MetaWeblog2
         /// </summary>
         public void Post(ref Profile prof, ref Blog blog, Post post)
         {
-            int start;
-            while ((start = post.Body.IndexOf("<#img>")) >= 0)
+            int start, end;
+            while ((start = post.Body.IndexOf("<#img>")) >= 0 && (end = post.Body.IndexOf("<#img/>", start)) >= 0)
             {
-                string file = post.Body.Substring(start + 6, post.Body.IndexOf("<#img/>", start) - start - 6);
+                string file = post.Body.Substring(start + 6, end - start - 6);
                 post.Body = post.Body.Replace("<#img>" + file + "<#img/>", "<img src='" + UploadImage(prof, blog, file) + "' />");
             }
             BlogPost content = new BlogPost();

@@ -64,11 +64,14 @@ namespace moBlog
                     // Each pass swaps the first marker pair for an img tag, so the next search
                     // finds the next pair. For "a<#img>C:\p.jpg<#img/>b" the opening marker is at
                     // 1, startIndx becomes 7 (past the 6-character marker), the closing marker is
-                    // at 15, and the path length is 8.
+                    // at 15, and the path length is 8. An opening marker with no closing one after
+                    // it stays as text.
                     while (post.Body.IndexOf("<#img>",startIndx) >= 0)
                     {
                         startIndx = post.Body.IndexOf("<#img>",startIndx) + 6;
                         int endIndex = post.Body.IndexOf("<#img/>", startIndx) - startIndx;
+                        if (endIndex < 0)
+                            break;
                         file = post.Body.Substring(startIndx,endIndex);
                         // Replace swaps every copy of the same marker pair, so a path repeated in
                         // the body is uploaded only once. The uploaded image's URL takes the place
@@ -81,14 +84,15 @@ namespace moBlog
                     entry.Title.Text = post.Title;
                     entry.Content.Type = "xhtml";
 
-                    entry.Authors.Add(new AtomPerson());
-                    entry.Authors[0].Name = prof.AuthorName;
-                    entry.Authors[0].Email = prof.Email;
+                    AtomPerson author = new AtomPerson();
+                    entry.Authors.Add(author);
+                    author.Name = prof.AuthorName;
+                    author.Email = prof.Email;
                     if (post.Tags != "")
                     {
                         // Tags are split on commas only, so spaces around a tag stay part of its
-                        // term.
-                        string[] tgs = post.Tags.Split(',');
+                        // term; the empty entry after a trailing comma is skipped.
+                        string[] tgs = post.Tags.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string tg in tgs)
                         {
                             AtomCategory cat = new AtomCategory(tg);
@@ -206,14 +210,13 @@ namespace moBlog
                         album = service.Insert(feed, newAlbum) as PicasaEntry;
                     }
                     FileInfo finfo = new FileInfo(file);
-                    FileStream fs = finfo.OpenRead();
-
-
-                    // Every upload is sent as image/jpeg whatever the file type. The name is the
-                    // part after the last backslash. With no backslash, LastIndexOf gives -1 and
-                    // the whole string is used.
-                    return service.Insert(new Uri(album.FeedUri), fs, "image/jpeg", file.Substring(file.LastIndexOf('\\') + 1)) as PicasaEntry;
-                    
+                    using (FileStream fs = finfo.OpenRead())
+                    {
+                        // Every upload is sent as image/jpeg whatever the file type. The name is the
+                        // part after the last backslash. With no backslash, LastIndexOf gives -1 and
+                        // the whole string is used.
+                        return service.Insert(new Uri(album.FeedUri), fs, "image/jpeg", file.Substring(file.LastIndexOf('\\') + 1)) as PicasaEntry;
+                    }
                 }
                 else
                     return null;

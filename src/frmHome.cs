@@ -504,11 +504,21 @@ namespace moBlog
         }
 
         /// <summary>
-        /// Loads the data file and shows its proxy settings and profiles.
+        /// Loads the data file and shows its proxy settings and profiles. A data file that cannot
+        /// be read is left as it is: moBlog shows the error and closes.
         /// </summary>
         private void frmHome_Load(object sender, System.EventArgs e)
         {
-            moblogger = moBlog.Load();
+            try
+            {
+                moblogger = moBlog.Load();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(moBlog.DataFile + ": " + ex.Message, "Error");
+                BeginInvoke(new MethodInvoker(Close));
+                return;
+            }
             chkProxy.Checked = moblogger.IsProxy;
             txtProxyAddr.Text = moblogger.ProxyAddr;
             txtProxyPort.Text = moblogger.ProxyPort.ToString();

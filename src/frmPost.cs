@@ -331,10 +331,9 @@ namespace moBlog
                     {
                         itemToAdd = new ListViewItem(cat.description);
                         lvCategories.Items.Add(itemToAdd);
-                        // A category is checked when its description occurs anywhere in the stored
-                        // category string, so a description that is a substring of another also
-                        // matches.
-                        if (selectedPost != null && selectedPost.Categories != null && selectedPost.Categories.IndexOf(cat.description) >= 0)
+                        // A category is checked when its description is one of the names in the
+                        // stored comma-terminated category string.
+                        if (selectedPost != null && selectedPost.Categories != null && ("," + selectedPost.Categories).IndexOf("," + cat.description + ",") >= 0)
                         {
                             // Setting Checked here raises ItemCheck, which appends the category to
                             // the categories field, so an edited post starts with its saved
@@ -515,7 +514,7 @@ namespace moBlog
                 categories = categories + lvCategories.Items[e.Index].Text + ",";
             }
             else
-                categories = categories.Replace(lvCategories.Items[e.Index].Text + ",", "");
+                categories = ("," + categories).Replace("," + lvCategories.Items[e.Index].Text + ",", ",").Substring(1);
         }
 
         private void mnuInsertImage_Click(object sender, System.EventArgs e)

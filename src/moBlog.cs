@@ -240,9 +240,9 @@ namespace moBlog
             }
             catch (Exception)
             {
-                // A missing or unreadable file and a corrupt one all give an empty moBlog, and the
-                // next Save then overwrites the file.
-                thisBlog = new moBlog();
+                // A missing or unreadable file gives an empty moBlog; a corrupt one is an error, so
+                // no later Save overwrites it.
+                throw;
             }
             finally
             {

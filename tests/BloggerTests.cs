@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
@@ -44,11 +45,12 @@ namespace moBlog.Tests
         {
             frmHome home = Start();
             AddProfile(home, "Blogger", "", user, password);
-            string image = System.IO.Path.GetTempFileName();
+            string image = Path.GetTempFileName();
             string title = "Blogger " + Guid.NewGuid();
             frmPost form = OpenPost(home, false);
             Write(form, title, "see <#img>" + image + "<#img/>", "alpha,beta");
             Click(form, "mnuPublish_Click");
+            File.Open(image, FileMode.Open, FileAccess.Write, FileShare.None).Close();
 
             ListBox list = Get<ListBox>(home, "lbPosts");
             Click(home, "mnuPublishedPosts_Click");
@@ -58,12 +60,13 @@ namespace moBlog.Tests
 
             list.SelectedItem = published;
             form = OpenPost(home, true);
-            Write(form, title, "changed <#img>" + image + "<#img/>", "alpha");
+            Write(form, title, "changed <#img>" + image + "<#img/>", published.Tags);
             Click(form, "mnuPublish_Click");
             Click(home, "mnuPublishedPosts_Click");
             Post edited = list.Items.Cast<Post>().Single(p => p.Title == title);
             Assert.StartsWith("changed <img", edited.Body);
             Assert.Equal(published.PostId, edited.PostId);
+            Assert.Equal("alpha,beta,", edited.Tags);
             PicasaService picasa = new PicasaService("moBlog-tests");
             picasa.setUserCredentials(user, password);
             Assert.Single(picasa.Query(new AlbumQuery(PicasaQuery.CreatePicasaUri(user))).Entries, e => e.Title.Text == "moBlog");

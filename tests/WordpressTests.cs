@@ -109,6 +109,10 @@ namespace moBlog.Tests
             Assert.Equal("Author", saved.Profiles.Single().AuthorName);
             Assert.True(saved.IsProxy);
             Assert.Equal(3128, saved.ProxyPort);
+
+            string text = File.ReadAllText(moBlog.DataFile);
+            File.WriteAllText(moBlog.DataFile, text.Substring(0, text.Length / 2));
+            Assert.Throws<InvalidOperationException>(() => moBlog.Load());
         }
 
         [Fact]
@@ -144,8 +148,12 @@ namespace moBlog.Tests
             body.Select(1, 1);
             Click(form, "mnuBold_Click");
             Assert.Equal("a<b>b</b>c", body.Text);
-            Get<ListView>(form, "lvCategories").Items.Cast<ListViewItem>().First(i => i.Text == "News").Checked = true;
+            ListViewItem[] categories = Get<ListView>(form, "lvCategories").Items.Cast<ListViewItem>().ToArray();
+            categories.First(i => i.Text == "News").Checked = true;
             Assert.Equal("News,", Get<string>(form, "categories"));
+            categories.First(i => i.Text == "Tech News").Checked = true;
+            categories.First(i => i.Text == "News").Checked = false;
+            Assert.Equal("Tech News,", Get<string>(form, "categories"));
             form.Close();
             home.Close();
         }
@@ -156,7 +164,7 @@ namespace moBlog.Tests
             frmHome home = StartWordpress();
             frmPost form = OpenPost(home, false);
             Write(form, "Saved", "one", "");
-            Get<ListView>(form, "lvCategories").Items.Cast<ListViewItem>().First(i => i.Text == "News").Checked = true;
+            Get<ListView>(form, "lvCategories").Items.Cast<ListViewItem>().First(i => i.Text == "Tech News").Checked = true;
             Click(form, "mnuSave_Click");
             Write(form, "Saved", "two", "");
             Click(form, "mnuSave_Click");
@@ -178,7 +186,7 @@ namespace moBlog.Tests
             form.Close();
             Post saved = moBlog.Load().Profiles[0].Blogs[0].Posts[0];
             Assert.Equal("three", saved.Body);
-            Assert.Equal("News,", saved.Categories);
+            Assert.Equal("Tech News,", saved.Categories);
 
             Get<ListBox>(home, "lbPosts").SelectedIndex = 1;
             Click(OpenPost(home, true), "mnuDeletePost_Click");

@@ -25,9 +25,9 @@ namespace moBlog
                 if (frmHome.moblogger.ProxyUserName != "" || frmHome.moblogger.ProxyPassword != "" || frmHome.moblogger.ProxyDomain != "")
                 {
                     NetworkCredential c = new NetworkCredential();
-                    c.UserName = frmHome.moblogger.ProxyUserName != "" ? frmHome.moblogger.ProxyUserName : "";
-                    c.Password = frmHome.moblogger.ProxyPassword != "" ? frmHome.moblogger.ProxyPassword : "";
-                    c.Domain = frmHome.moblogger.ProxyDomain != "" ? frmHome.moblogger.ProxyDomain : "";
+                    c.UserName = frmHome.moblogger.ProxyUserName;
+                    c.Password = frmHome.moblogger.ProxyPassword;
+                    c.Domain = frmHome.moblogger.ProxyDomain;
                     proxy.Credentials = c;
                 }
                 else

@@ -207,7 +207,7 @@ namespace moBlog
 
                         a.Access = "public";
                         a.CommentingEnabled = false;
-                        album = service.Insert(feed, newAlbum) as PicasaEntry;
+                        album = service.Insert(feed, newAlbum);
                     }
                     FileInfo finfo = new FileInfo(file);
                     using (FileStream fs = finfo.OpenRead())

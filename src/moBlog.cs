@@ -277,9 +277,9 @@ namespace moBlog
             wp2.GetBlogs(ref prof);
             break; 
             case "LiveSpaces":
-            MetaWebLogAPI bc1 = new MetaWebLogAPI();
-            bc1.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc"; 
-            bc1.GetBlogs(ref prof);
+            MetaWebLogAPI liveSpaces = new MetaWebLogAPI();
+            liveSpaces.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc"; 
+            liveSpaces.GetBlogs(ref prof);
             break; 
 	        	   
 		    }
@@ -313,9 +313,9 @@ namespace moBlog
                 wp1.Post(ref prof, ref blog, post); 
             break;
             case "LiveSpaces":
-                MetaWebLogAPI bc1 = new MetaWebLogAPI();
-                bc1.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc"; 
-                bc1.Post(ref prof, ref blog, post); 
+                MetaWebLogAPI liveSpaces = new MetaWebLogAPI();
+                liveSpaces.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc"; 
+                liveSpaces.Post(ref prof, ref blog, post); 
             break; 
             
 	        }
@@ -346,9 +346,9 @@ namespace moBlog
 
                 case "LiveSpaces":
 
-                    MetaWebLogAPI bc1 = new MetaWebLogAPI();
-                    bc1.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc";
-                    return bc1.GetPublishedPosts(ref prof, ref blog);
+                    MetaWebLogAPI liveSpaces = new MetaWebLogAPI();
+                    liveSpaces.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc";
+                    return liveSpaces.GetPublishedPosts(ref prof, ref blog);
 
                 // Unknown providers are treated as MetaWeblog endpoints at the blog URL plus
                 // "/xmlrpc.php".
@@ -379,9 +379,9 @@ namespace moBlog
                     wpClient.DeletePost(ref prof, ref post);
                     break;
                 case "LiveSpaces":
-                    MetaWebLogAPI bc1 = new MetaWebLogAPI();
-                    bc1.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc";
-                    bc1.DeletePost(ref prof, ref post);
+                    MetaWebLogAPI liveSpaces = new MetaWebLogAPI();
+                    liveSpaces.Url = "https://storage.msn.com/storageservice/MetaWeblog.rpc";
+                    liveSpaces.DeletePost(ref prof, ref post);
                     break;
 
                 default:

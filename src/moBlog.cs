@@ -236,13 +236,9 @@ namespace moBlog
             }
             catch (IOException)
             {
+                // A missing or unreadable file gives an empty moBlog; a corrupt one is thrown on as
+                // an error, so no later Save overwrites it.
                 thisBlog = new moBlog();
-            }
-            catch (Exception)
-            {
-                // A missing or unreadable file gives an empty moBlog; a corrupt one is an error, so
-                // no later Save overwrites it.
-                throw;
             }
             finally
             {
